@@ -74,7 +74,7 @@ namespace Service.TemperatureMonitor
                 if (!string.IsNullOrEmpty(areas))
                 {
                     returnValue = areas.Split(',').ToList();
-                    returnValue.ForEach(y => y.Trim());
+                    returnValue = returnValue.Select(y => y.Trim()).ToList();
                 }
             }
             catch (Exception ex)

@@ -1,0 +1,7 @@
+namespace Service.Device
+{
+	public interface IDeviceService
+	{
+		T GetDevice<T>();
+	}
+}
