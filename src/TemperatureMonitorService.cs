@@ -289,7 +289,7 @@ namespace Service.TemperatureMonitor
                         currentMonitor.Locked = true;
                         TemperatureLockoutTriggered?.Invoke(this, $"Max Temperature ({currentMonitor.Max})° Exceeded shutdown time limit for {string.Join(", ", currentMonitor.AreaNames)}");
                     }
-                    else if (!string.IsNullOrEmpty(currentMonitor.Min.ToString()) && decimal.Parse(currentMonitor.Min) >= temp.Value)
+                    else if (currentMonitor != null && decimal.TryParse(currentMonitor.Min, out var min) && min >= temp.Value)
                     {
                         // Reuses TempThreshold as a 10-minute resend timer for the low-temperature
                         // alert, so at most one alert goes out every 10 minutes.
@@ -300,7 +300,7 @@ namespace Service.TemperatureMonitor
                         }
                         continue;
                     }
-                    else
+                    else if (currentMonitor != null)
                     {
                         // Normal reading: clear the countdown and move the start of the heat timer
                         // forward to now.
@@ -373,11 +373,9 @@ namespace Service.TemperatureMonitor
                 var monitor = TemperatureMonitors.Where(x => x.Id == id).FirstOrDefault();
                 if (monitor != null)
                 {
-                    // The event fires before the repository clears the lock. If clearing throws,
-                    // subscribers have already been told the probe is unlocked.
-                    TemperatureUnlockoutTriggered?.Invoke(this, $"Tempature Probe #{id} is unlocked");
                     repository.SetTempLockByAreas(monitor.AreaNames, false);
                     monitor.Locked = false;
+                    TemperatureUnlockoutTriggered?.Invoke(this, $"Tempature Probe #{id} is unlocked");
                     temperatureLogger.Info($"Temperature Monitor Service - ResetTempSensorLock - Resetting locks on {string.Join(", ", monitor.AreaNames)}");
                 }
                 else
@@ -395,9 +393,8 @@ namespace Service.TemperatureMonitor
         {
             try
             {
-                // Clears locks only in the repository. The Locked flags on the in-memory monitors
-                // are left unchanged.
                 repository.ResetTempLocks();
+                TemperatureMonitors.ForEach(x => x.Locked = false);
                 temperatureLogger.Info($"Temperature Monitor Service - ResetAllTempLocks - Resetting all Temperature locks on Products");
             }
             catch (Exception ex)

@@ -129,7 +129,8 @@ namespace Service.TemperatureMonitor.Tests
 		[Fact]
 		public void ColdProbeRaisesTemperatureUnderMinTemp()
 		{
-			var service = CreateService("1=70\n2=70\n3=70\n4=34\n5=70\n");
+			// Probe 1's min is not a number, which turns its min rule off and leaves the loop running.
+			var service = CreateService("1=70\n2=70\n3=70\n4=34\n5=70\n", "TEMPMONITOR_1_MIN=forty");
 			string message = null;
 			service.TemperatureUnderMinTemp += (sender, text) => message = text;
 			service.Start();
@@ -172,17 +173,19 @@ namespace Service.TemperatureMonitor.Tests
 		}
 
 		[Fact]
-		public void ResetAllTempLocksClearsTheRepository()
+		public void ResetAllTempLocksClearsTheRepositoryAndTheMonitors()
 		{
 			var repository = new EquipmentRepository(DatabasePath);
 			var areas = new List<string> { "Door 1", "Shelf 3", "Door 5" };
 			repository.SetTempLockByAreas(areas, true);
 			var service = CreateService(NormalReadings);
 			service.Start();
+			Assert.True(service.IsTempSensorLocked(1));
 
 			service.ResetAllTempLocks();
 
 			Assert.False(repository.IsTempProbeLocked(areas));
+			Assert.False(service.IsTempSensorLocked(1));
 		}
 	}
 }
