@@ -98,8 +98,8 @@ namespace Service.TemperatureMonitor
                 {
                     AreaNames = parseAreas(configurationService.GetValue(SettingNames.TEMPMONITOR_1_AREAS)),
                     Locked = IsTempSensorLocked(1),
-                    Max = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_1_MAX, 0),
-                    Offset = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_1_OFFSET, 0),
+                    Max = configurationService.GetValue(SettingNames.TEMPMONITOR_1_MAX, 0),
+                    Offset = configurationService.GetValue(SettingNames.TEMPMONITOR_1_OFFSET, 0),
                     Shutdown = configurationService.GetValue(SettingNames.TEMPMONITOR_1_SHUTDOWN, 0),
                     Min = configurationService.GetValue(SettingNames.TEMPMONITOR_1_MIN)
                 },
@@ -107,8 +107,8 @@ namespace Service.TemperatureMonitor
                 {
                     AreaNames = parseAreas(configurationService.GetValue(SettingNames.TEMPMONITOR_2_AREAS)),
                     Locked = IsTempSensorLocked(2),
-                    Max = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_2_MAX, 0),
-                    Offset = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_2_OFFSET, 0),
+                    Max = configurationService.GetValue(SettingNames.TEMPMONITOR_2_MAX, 0),
+                    Offset = configurationService.GetValue(SettingNames.TEMPMONITOR_2_OFFSET, 0),
                     Shutdown = configurationService.GetValue(SettingNames.TEMPMONITOR_2_SHUTDOWN, 0),
                     Min = configurationService.GetValue(SettingNames.TEMPMONITOR_2_MIN)
                 },
@@ -116,8 +116,8 @@ namespace Service.TemperatureMonitor
                 {
                     AreaNames = parseAreas(configurationService.GetValue(SettingNames.TEMPMONITOR_3_AREAS)),
                     Locked = IsTempSensorLocked(3),
-                    Max = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_3_MAX, 0),
-                    Offset = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_3_OFFSET, 0),
+                    Max = configurationService.GetValue(SettingNames.TEMPMONITOR_3_MAX, 0),
+                    Offset = configurationService.GetValue(SettingNames.TEMPMONITOR_3_OFFSET, 0),
                     Shutdown = configurationService.GetValue(SettingNames.TEMPMONITOR_3_SHUTDOWN, 0),
                     Min = configurationService.GetValue(SettingNames.TEMPMONITOR_3_MIN)
                 },
@@ -125,8 +125,8 @@ namespace Service.TemperatureMonitor
                 {
                     AreaNames = parseAreas(configurationService.GetValue(SettingNames.TEMPMONITOR_4_AREAS)),
                     Locked = IsTempSensorLocked(4),
-                    Max = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_4_MAX, 0),
-                    Offset = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_4_OFFSET, 0),
+                    Max = configurationService.GetValue(SettingNames.TEMPMONITOR_4_MAX, 0),
+                    Offset = configurationService.GetValue(SettingNames.TEMPMONITOR_4_OFFSET, 0),
                     Shutdown = configurationService.GetValue(SettingNames.TEMPMONITOR_4_SHUTDOWN, 0),
                     Min = configurationService.GetValue(SettingNames.TEMPMONITOR_4_MIN)
                 },
@@ -134,8 +134,8 @@ namespace Service.TemperatureMonitor
                 {
                     AreaNames = parseAreas(configurationService.GetValue(SettingNames.TEMPMONITOR_5_AREAS)),
                     Locked = IsTempSensorLocked(5),
-                    Max = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_5_MAX, 0),
-                    Offset = (decimal)configurationService.GetValue(SettingNames.TEMPMONITOR_5_OFFSET, 0),
+                    Max = configurationService.GetValue(SettingNames.TEMPMONITOR_5_MAX, 0),
+                    Offset = configurationService.GetValue(SettingNames.TEMPMONITOR_5_OFFSET, 0),
                     Shutdown = configurationService.GetValue(SettingNames.TEMPMONITOR_5_SHUTDOWN, 0),
                     Min = configurationService.GetValue(SettingNames.TEMPMONITOR_5_MIN)
                 }
