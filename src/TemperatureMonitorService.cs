@@ -193,7 +193,7 @@ namespace Service.TemperatureMonitor
             {
                 // Except compares whole key/value pairs, so only probes whose reading changed show
                 // up here.
-                var status = (temps.Except(tempsCheck)).ToDictionary(x => x.Key, x => x.Value);
+                var status = temps.Except(tempsCheck).ToDictionary(x => x.Key, x => x.Value);
                 if (status.Count > 0)
                 {
                     foreach (var tempStatus in status)
@@ -214,8 +214,7 @@ namespace Service.TemperatureMonitor
         {
             while (!cts.IsCancellationRequested)
             {
-                var temps = new Dictionary<int, decimal?>();
-                temps = GetTemperatures();
+                var temps = GetTemperatures();
 
                 CheckProbesStatus(temps);
 
